@@ -220,17 +220,21 @@ namespace Example
             Box("Finish", new Vector3(-12, 0.5f, 0), new Vector3(1, 2, 20)).isTrigger = true;
             Box("FallArea", new Vector3(0, -30, 0), new Vector3(1000, 1, 1000)).isTrigger = true;
 
-            var tv = Make("TV");
-            tv.transform.position = new Vector3(-8, 3, 5);
-            Make("Score", tv.transform, typeof(TextMesh));
-            tv.AddComponent<TV>();
-
             Player(Vector3.zero);
+            Tv(new Vector3(-8, 3, 5));
             Turret(TurretPlace);
             Mine(MinePlace);
             Wind(WindPlace);
             FallingCube(CubePlace);
             Box("Platform", PlatformPlace - new Vector3(0, 1, 0), new Vector3(4, 1, 4)).gameObject.AddComponent<Platform>();
+        }
+
+        public static TV Tv(Vector3 place)
+        {
+            var tv = Make("TV");
+            tv.transform.position = place;
+            Make("Score", tv.transform, typeof(TextMesh));
+            return tv.AddComponent<TV>();
         }
 
         private static BoxCollider Box(string tag, Vector3 position, Vector3 size)

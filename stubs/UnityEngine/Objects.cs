@@ -28,7 +28,10 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
         /// <summary>Takes effect at the end of the frame.</summary>
-        public static void Destroy(Object obj) { Engine.destroyQueue.Add(obj); }
+        public static void Destroy(Object obj)
+        {
+            if (obj != null) Engine.destroyQueue.Add(obj);
+        }
 
         public static void DontDestroyOnLoad(Object obj)
         {
