@@ -40,6 +40,14 @@ namespace Tests
             Engine.Frame();
         }
 
+        public static GameObject Player { get { return GameObject.FindGameObjectWithTag("Player"); } }
+        public static Rigidbody Body { get { return Player.GetComponent<Rigidbody>(); } }
+
+        public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
+        {
+            Assert.True((expected - actual).magnitude < tolerance, expected + " != " + actual);
+        }
+
         /// <summary>What the action wrote to the console.</summary>
         public static string Console(Action action)
         {

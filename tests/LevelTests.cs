@@ -9,19 +9,13 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Assets.Scripts.Managers.SaveManager;
+using static Tests.Game;
 
 namespace Tests
 {
     public class LevelTests
     {
-        private static GameObject Ball { get { return GameObject.FindGameObjectWithTag("Player"); } }
-        private static Rigidbody Body { get { return Ball.GetComponent<Rigidbody>(); } }
         private static Transform Canvas { get { return GameObject.Find("Canvas").transform; } }
-
-        private static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
-        }
 
         [Fact]
         public void EachCameraModeRollsUpAwayFromTheCamera()
@@ -37,7 +31,7 @@ namespace Tests
                 Engine.Frame();
                 Input.SetAxis("Vertical", 0);
                 Near(torques[mode], Body.angularVelocity);
-                var away = Ball.transform.position - camera.transform.position;
+                var away = Player.transform.position - camera.transform.position;
                 Assert.True(Vector3.Dot(Body.velocity.normalized, new Vector3(away.x, 0, away.z).normalized) > 0.99f);
                 Input.PressButton("CameraNext");
                 Engine.Frame();
@@ -60,7 +54,7 @@ namespace Tests
             Assert.Equal(3f, Body.velocity.y);
 
             Body.velocity = Vector3.zero;
-            Ball.transform.position += new Vector3(0, 5, 0);
+            Player.transform.position += new Vector3(0, 5, 0);
             Engine.Frame();
             Input.PressButton("Jump");
             Engine.Frame();
@@ -80,7 +74,7 @@ namespace Tests
             Game.Play("1-1");
             var platform = GameObject.FindGameObjectWithTag("Platform");
             platform.AddComponent<Mover>().Step = new Vector3(0.1f, 0, 0);
-            Ball.transform.position = Example.Scenes.PlatformPlace;
+            Player.transform.position = Example.Scenes.PlatformPlace;
             Engine.Run(0.1f);
             Near(new Vector3(5, 0, 0), platform.GetComponent<Platform>().Velocity);
             Assert.Equal(5f, Body.velocity.x, 3);
@@ -121,7 +115,7 @@ namespace Tests
             Game.Play("1-1", DifficultLevel.OnTime);
             var save = SaveManager.CurrentManager.GetSaveData();
             save.ChangeScore("1-1", 5000);
-            Ball.transform.position = new Vector3(-12, 0.5f, 0);
+            Player.transform.position = new Vector3(-12, 0.5f, 0);
             Engine.Frame();
             Assert.Equal(5000, save.Scores["1-1"]);
             Example.Program.Click(Canvas.FindChild("NextLevelPanel"), "Menu");
@@ -138,7 +132,7 @@ namespace Tests
             Game.Play(level, difficult);
             Assert.InRange(PointManager.timeCount, time - 0.1f, time);
             Assert.Equal(timed, GameObject.FindGameObjectWithTag("Time") != null);
-            Ball.transform.position = new Vector3(-4.5f, 0.5f, 0);
+            Player.transform.position = new Vector3(-4.5f, 0.5f, 0);
             Engine.Frame();
             Assert.InRange(PointManager.timeCount, time - 0.1f + (timed ? 2 : 0), time + (timed ? 2 : 0));
         }
@@ -147,12 +141,12 @@ namespace Tests
         public void TimerRunningOutResetsTheBallAndTheCoins()
         {
             Game.Play("0-4");
-            Ball.transform.position = new Vector3(-3, 0.5f, 0);
+            Player.transform.position = new Vector3(-3, 0.5f, 0);
             Engine.Run(3);
             Assert.Equal(50f, PointManager.pointCount);
             Assert.Single(GameObject.FindGameObjectsWithTag("Point"));
             Engine.Run(28);
-            Near(Vector3.zero, Ball.transform.localPosition);
+            Near(Vector3.zero, Player.transform.localPosition);
             Assert.Equal(0f, PointManager.pointCount);
             Assert.Equal(2, GameObject.FindGameObjectsWithTag("Point").Count(p => p.GetComponent<Collider>().enabled));
         }
@@ -161,7 +155,7 @@ namespace Tests
         public void EveryThirdTimeoutAddsFiveSecondsUpToTwenty()
         {
             Game.Play("0-4");
-            var points = Ball.GetComponent<PointManager>();
+            var points = Player.GetComponent<PointManager>();
             var added = Enumerable.Range(0, 15).Select(_ =>
             {
                 points.Reset(true);
@@ -174,9 +168,9 @@ namespace Tests
         public void FallAreaResetsTheBall()
         {
             Game.Play("1-1");
-            Ball.transform.position = new Vector3(0, -30, 0);
+            Player.transform.position = new Vector3(0, -30, 0);
             Engine.Frame();
-            Near(Vector3.zero, Ball.transform.localPosition);
+            Near(Vector3.zero, Player.transform.localPosition);
             Assert.Contains("FALL", SteamUserStats.Achievements);
         }
 
