@@ -63,8 +63,9 @@ namespace Example
             Console.WriteLine("Open levels: " + string.Join(", ", save.OpenLevels.Select(p => "world " + p.Key + " up to " + p.Value)));
             SteamController.Instance.RequestScores("0", SteamController.ScoreRequestPattern.Top);
             Engine.Frame();
-            foreach (var record in SteamController.Instance.GetDownloaded())
-                Console.WriteLine("Leaderboard, world 0: " + record.Rank + ": " + record.Name + " " + record.Value);
+            var records = SteamController.Instance.GetDownloaded();
+            Console.WriteLine("Leaderboard, world 0: " + (records.Length == 0 ? "no rows (nothing better was uploaded this run)"
+                : string.Join("; ", records.Select(r => r.Rank + ": " + r.Name + " " + r.Value))));
         }
 
         public static void Click(Transform parent, string button)

@@ -166,6 +166,11 @@ public class MainMenu : MonoBehaviour
         cameraTransform = Camera.main.transform;
     }
 
+    private void OnDestroy()
+    {
+        SaveManager.CurrentManager.Unsubscribe(UpdateVolume);
+    }
+
     private void UpdateVolume(SaveManager.SettingsParameters parameters)
     {
         if (audioSource != null)

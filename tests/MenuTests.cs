@@ -202,6 +202,12 @@ namespace Tests
             SceneManager.LoadScene("1-1");
             Engine.Frame();
             Assert.Equal(count, subscribers.Count);
+            SceneManager.LoadScene("Menu");
+            Engine.Run(0.1f);
+            count = subscribers.Count;
+            SceneManager.LoadScene("Menu");
+            Engine.Run(0.1f);
+            Assert.Equal(count, subscribers.Count);
         }
     }
 }
