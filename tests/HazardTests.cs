@@ -28,21 +28,33 @@ namespace Tests
         }
 
         [Fact]
-        public void TurretBeamReachesAHundredWithNoHitAndAWallStopsTheTracking()
+        public void TurretTurnsToTheBallUntilAWallOrItsLeavingBringsBackTheSweep()
         {
             Play("1-1");
-            var gun = GameObject.Find("Turret").transform.FindChild("Turel tower").GetChild(0);
-            Player.transform.position = Scenes.TurretPlace + new Vector3(5, 0, 0);
+            var tower = GameObject.Find("Turret").transform.FindChild("Turel tower");
+            var gun = tower.GetChild(0);
+            Player.transform.position = Scenes.TurretPlace - new Vector3(5, 0, 0);
             Engine.Run(0.04f);
             Assert.True(gun.gameObject.activeSelf);
             Assert.Equal(100f, gun.GetComponent<LineRenderer>().GetPosition(0).z);
+            var heading = tower.localRotation.eulerAngles.y;
+            Engine.Run(0.2f);
+            Assert.True(tower.localRotation.eulerAngles.y > heading);
+
             var wall = Scenes.Make("Wall", null, typeof(BoxCollider));
-            wall.transform.position = Scenes.TurretPlace + new Vector3(2.5f, 0, 0);
+            wall.transform.position = Scenes.TurretPlace - new Vector3(2.5f, 0, 0);
             Engine.Frame();
             Assert.False(gun.gameObject.activeSelf);
             Object.Destroy(wall);
             Engine.Run(0.04f);
             Assert.True(gun.gameObject.activeSelf);
+
+            Player.transform.position += new Vector3(0, 100, 0);
+            Engine.Frame();
+            Assert.False(gun.gameObject.activeSelf);
+            heading = tower.localRotation.eulerAngles.y;
+            Engine.Run(0.2f);
+            Assert.True(tower.localRotation.eulerAngles.y < heading);
         }
 
         [Theory]
