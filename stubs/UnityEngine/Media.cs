@@ -87,10 +87,9 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public float duration = 5;
-        public bool isPlaying { get; private set; }
 
-        public void Play(bool withChildren = true) { isPlaying = true; }
-        public void Stop(bool withChildren = true) { isPlaying = false; }
+        public void Play(bool withChildren = true) { }
+        public void Stop(bool withChildren = true) { }
     }
 
     public class Camera : Behaviour

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public Vector3 angularVelocity;
-        public float mass = 1;
         public float maxAngularVelocity = 7;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += force * Scale(mode); }
@@ -27,7 +26,7 @@ namespace UnityEngine
             if (sphere != null) velocity += Vector3.Cross(angularVelocity - before, Vector3.up) * sphere.radius;
         }
 
-        private float Scale(ForceMode mode) { return (mode == ForceMode.Impulse ? 1 : Time.deltaTime) / mass; }
+        private float Scale(ForceMode mode) { return mode == ForceMode.Impulse ? 1 : Time.deltaTime; }
     }
 
     public abstract class Collider : Behaviour
@@ -89,7 +88,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
     }
 
     public struct ContactPoint
@@ -127,7 +125,7 @@ namespace UnityEngine
                     if (gap < 1e-3f)
                     {
                         if (t > 0 && (hitInfo.collider == null || t < hitInfo.distance))
-                            hitInfo = new RaycastHit { collider = collider, distance = t, point = p };
+                            hitInfo = new RaycastHit { collider = collider, distance = t };
                         break;
                     }
                     t += gap;
