@@ -115,6 +115,8 @@ namespace Example
             var settings = Make("SettingsPanel", root, typeof(RectTransform)).transform;
             foreach (var slider in new[] { "SvfValue", "MusicVolume", "LanguageSlider", "DifficultSlider" })
                 Text("Label", Make(slider, settings, typeof(RectTransform), typeof(Slider)).transform);
+            settings.FindChild("LanguageSlider").GetComponent<Slider>().onValueChanged.AddListener(value => menu.LangSliderChangeValue());
+            settings.FindChild("DifficultSlider").GetComponent<Slider>().onValueChanged.AddListener(value => menu.DifficultSliderChangeValue());
             Button("Save", settings, menu.SaveSettings);
             Button("Back", settings, () => menu.ShowSettings(false));
 
@@ -196,14 +198,20 @@ namespace Example
             Button("Menu", finish.transform);
             finish.SetActive(false);
 
-            var banner = Make("LevelBanner", canvas, typeof(RectTransform), typeof(Image), typeof(LevelPanel));
+            var banner = Make("LevelBanner", canvas, typeof(RectTransform), typeof(Image), typeof(LevelPanel), typeof(Animation));
             Text("Title", banner.transform);
             var colours = new[] { Color.red, new Color(1, 0.5f, 0), new Color(1, 1, 0), new Color(0, 1, 0), new Color(0, 0, 1), new Color(0.5f, 0, 1) };
             for (int i = 0; i < colours.Length; i++)
                 Set(banner.GetComponent<LevelPanel>(), "c" + (i + 1), colours[i]);
+            // The show animation plays on load; its end event hides the banner.
+            var show = banner.GetComponent<Animation>();
+            show.clip = Art<AnimationClip>("LevelBannerShow", 3);
+            show.Play();
+            banner.GetComponent<LevelPanel>().Invoke("AnimationEnd", show.clip.length);
 
             var tutorial = Make("Tutorial", canvas, typeof(RectTransform)).AddComponent<Tutorial>();
-            tutorial.tutorialPanel = Make("Hint", tutorial.transform, typeof(RectTransform), typeof(Animation));
+            tutorial.tutorialPanel = Make("Hint", tutorial.transform, typeof(RectTransform), typeof(Animation), typeof(Image), typeof(Button));
+            tutorial.tutorialPanel.GetComponent<Button>().onClick.AddListener(() => tutorial.ClosePanelWhenTouch(false));
             tutorial.tutorialPanel.SetActive(false);
             tutorial.openAwake = true;
             tutorial.CloseStyle = Tutorial.CloseStile.Move;
@@ -226,7 +234,24 @@ namespace Example
             Mine(MinePlace);
             Wind(WindPlace);
             FallingCube(CubePlace);
-            Box("Platform", PlatformPlace - new Vector3(0, 1, 0), new Vector3(4, 1, 4)).gameObject.AddComponent<Platform>();
+            var platform = Box("Platform", PlatformPlace - new Vector3(0, 1, 0), new Vector3(4, 1, 4)).gameObject;
+            platform.AddComponent<Platform>();
+            platform.AddComponent<PlatformMover>();
+        }
+
+        /// <summary>The moving platform's animation: back and forth along x at Speed, Range to each side of its start.</summary>
+        public class PlatformMover : MonoBehaviour
+        {
+            public float Speed = 2;
+            public float Range = 3;
+            private float offset;
+
+            private void Update()
+            {
+                if (Mathf.Abs(offset) >= Range) Speed = -Speed;
+                offset += Speed * Time.deltaTime;
+                transform.position += new Vector3(Speed * Time.deltaTime, 0, 0);
+            }
         }
 
         public static TV Tv(Vector3 place)

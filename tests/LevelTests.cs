@@ -61,23 +61,17 @@ namespace Tests
             Assert.Equal(0f, Body.velocity.y);
         }
 
-        private class Mover : MonoBehaviour
-        {
-            public Vector3 Step;
-
-            private void Update() { transform.position += Step; }
-        }
-
         [Fact]
         public void MovingPlatformCarriesTheBall()
         {
             Game.Play("1-1");
             var platform = GameObject.FindGameObjectWithTag("Platform");
-            platform.AddComponent<Mover>().Step = new Vector3(0.1f, 0, 0);
             Player.transform.position = Example.Scenes.PlatformPlace;
-            Engine.Run(0.1f);
-            Near(new Vector3(5, 0, 0), platform.GetComponent<Platform>().Velocity);
-            Assert.Equal(5f, Body.velocity.x, 3);
+            var start = Player.transform.position.x;
+            Engine.Run(0.5f);
+            Near(new Vector3(2, 0, 0), platform.GetComponent<Platform>().Velocity);
+            Assert.Equal(2f, Body.velocity.x, 3);
+            Assert.True(Player.transform.position.x - start > 0.9f);
         }
 
         [Fact]
@@ -199,12 +193,14 @@ namespace Tests
         }
 
         [Fact]
-        public void BannerShowsTheTranslatedTitleInTheWorldsColour()
+        public void BannerShowsTheTranslatedTitleInTheWorldsColourThenHides()
         {
             Game.Play("2-5");
             var banner = GameObject.Find("LevelBanner");
             Assert.Equal("Level 2-5", banner.GetComponentInChildren<Text>().text);
             Assert.Equal(new Color(1, 1, 0), banner.GetComponent<Image>().color);
+            Engine.Run(3);
+            Assert.False(banner.activeSelf);
             var settings = SaveManager.CurrentManager.GetSettings();
             settings.Language = "Russian";
             SaveManager.CurrentManager.SaveSettings(settings);
@@ -229,7 +225,7 @@ namespace Tests
             Assert.True(tutorial.tutorialPanel.activeSelf);
             if (style == Tutorial.CloseStile.Move) Input.SetAxis(input, 1);
             else if (input != null) Input.PressButton(input);
-            else tutorial.ClosePanelWhenTouch(false);
+            else tutorial.tutorialPanel.GetComponent<Button>().Click();
             Engine.Frame();
             Input.SetAxis("Horizontal", 0);
             Assert.True(tutorial.tutorialPanel.GetComponent<Animation>().IsPlaying("HintClose"));

@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsSlidersShowTheSettingsAndSaveReachesMusicAndClicks()
+        public void SettingsSlidersShowTheSettingsFollowTheirValuesAndSaveReachesMusicAndClicks()
         {
             Menu(language: SystemLanguage.Russian);
             var settings = Canvas.FindChild("SettingsPanel");
@@ -64,6 +64,8 @@ namespace Tests
             settings.FindChild("MusicVolume").GetComponent<Slider>().value = 0.6f;
             language.GetComponent<Slider>().value = 0;
             settings.FindChild("DifficultSlider").GetComponent<Slider>().value = 1;
+            Assert.Equal("English", language.GetComponentInChildren<Text>().text);
+            Assert.Equal("На время", settings.FindChild("DifficultSlider").GetComponentInChildren<Text>().text);
             Program.Click(settings, "Save");
             var saved = SaveManager.CurrentManager.GetSettings();
             Assert.Equal(new object[] { 0.3f, 0.6f, "English", SaveManager.DifficultLevel.OnTime },
@@ -141,7 +143,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BackgroundModeBuildsTheMenuOverOneOfTheLastLevels()
+        public void BackgroundModeBuildsTheMenuOverOneOfTheLastLevelsAndOpensAChosenOne()
         {
             typeof(MainMenu).GetField("MenuShowTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
             Play("Menu");
@@ -153,6 +155,16 @@ namespace Tests
             Assert.False(Canvas.FindChild("Score").gameObject.activeSelf);
             Assert.True(Canvas.FindChild("EventSystem").gameObject.activeSelf);
             Assert.True(Canvas.FindChild("MainMenuPanel").gameObject.activeSelf);
+
+            var log = Game.Console(() =>
+            {
+                Program.Click(Worlds.FindChild("0"), "1");
+                Engine.Frame();
+            });
+            Assert.DoesNotContain("Exception", log);
+            Assert.Equal("0-1", SceneManager.GetActiveScene().name);
+            Assert.True(GameObject.FindGameObjectWithTag("Player").activeInHierarchy);
+            Assert.True(Canvas.FindChild("Score").gameObject.activeSelf);
         }
 
         [Fact]

@@ -10,7 +10,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Plays Unity's player loop, one call a frame: scene loads, Awake and Start, FixedUpdate, the
-    /// physics step with its messages, Update, coroutines and Invoke, LateUpdate, then the destroys.
+    /// physics step with its messages, Update, coroutines and Invoke, LateUpdate, then the destroys
+    /// (those made between frames go before the scene loads).
     /// Messages are found by name, private ones too, on started behaviours of active objects.
     /// </summary>
     public static class Engine
@@ -22,6 +23,8 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime = 0.02f)
         {
+            // What was destroyed between frames (a host's click) is gone before a pending load.
+            DestroyQueued();
             SceneManager.LoadPending();
             Time.unscaledDeltaTime = deltaTime;
             Time.deltaTime = Time.smoothDeltaTime = deltaTime * Time.timeScale;
@@ -43,10 +46,15 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             foreach (var source in Live<AudioSource>().Where(s => s.isPlaying)) source.Advance(Time.deltaTime);
 
-            foreach (var obj in destroyQueue.ToList()) DestroyNow(obj);
-            destroyQueue.Clear();
+            DestroyQueued();
             Input.EndFrame();
             frameCount++;
+        }
+
+        private static void DestroyQueued()
+        {
+            foreach (var obj in destroyQueue.ToList()) DestroyNow(obj);
+            destroyQueue.Clear();
         }
 
         /// <summary>Runs frames for the given seconds of game time.</summary>

@@ -106,6 +106,7 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
 
     public class UnityEvent
     {
@@ -113,6 +114,14 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void Invoke() { listeners.ToList().ForEach(l => l()); }
+    }
+
+    public class UnityEvent<T0>
+    {
+        private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+        public void Invoke(T0 arg0) { listeners.ToList().ForEach(l => l(arg0)); }
     }
 }
 
@@ -129,9 +138,25 @@ namespace UnityEngine.UI
         public Color color = Color.white;
     }
 
+    /// <summary>A change of value fires onValueChanged, as the user's drag does.</summary>
     public class Slider : Behaviour
     {
-        public float value;
+        public class SliderEvent : UnityEvent<float> { }
+
+        private float current;
+
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
+
+        public float value
+        {
+            get { return current; }
+            set
+            {
+                if (current == value) return;
+                current = value;
+                onValueChanged.Invoke(value);
+            }
+        }
     }
 
     public class Button : Behaviour
