@@ -130,6 +130,7 @@ namespace Example
             for (int world = 0; world < LevelTransit.SettingLevelCount.Length; world++)
             {
                 var panel = Make(world.ToString(), panels, typeof(RectTransform)).transform;
+                panel.gameObject.SetActive(false);
                 Button("Leaders", panel);
                 Make("Lock", panel).SetActive(false);
                 Text("Score", panel);

@@ -55,7 +55,7 @@ public class FallingCube : MonoBehaviour
 
     private void OnTriggerEnter(Collider collider)
     {
-        if (!isPlayerIn || !isFalling)
+        if (!isPlayerIn && !isFalling)
         {
             isPlayerIn = true;
             startSnakeTime = Time.time;
@@ -101,6 +101,6 @@ public class FallingCube : MonoBehaviour
 
     private float GetSnakePos()
     {
-        return SnakeForce * UnityEngine.Random.Range(-1, 1);
+        return SnakeForce * UnityEngine.Random.Range(-1f, 1f);
     }
 }

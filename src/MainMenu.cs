@@ -306,7 +306,7 @@ public class MainMenu : MonoBehaviour
                 // The open-level value is the highest level number playable in this world.
                 var openLevelPoint = save.OpenLevels[levelNumber];
                 // The Leaders button is excluded because it is not a level button.
-                var buttons = panel.GetComponentsInChildren<Button>().Where(b=>!string.Equals(b.name,"Leaders")).ToArray();
+                var buttons = panel.GetComponentsInChildren<Button>(true).Where(b=>!string.Equals(b.name,"Leaders")).ToArray();
                 foreach (var button in buttons)
                 {
                     int tmp;
@@ -334,7 +334,7 @@ public class MainMenu : MonoBehaviour
             }
             else
             {
-                var buttons = panel.GetComponentsInChildren<Button>().Where(b => !string.Equals(b.name, "Leaders")).ToArray();
+                var buttons = panel.GetComponentsInChildren<Button>(true).Where(b => !string.Equals(b.name, "Leaders")).ToArray();
                 foreach (var button in buttons)
                 {
                     button.interactable = false;
@@ -406,8 +406,7 @@ public class MainMenu : MonoBehaviour
 	/// Срабатывает нажатие кнопки назад
 	/// </summary>
 	private void ReactToBackButton() {
-        // Only Main, Settings, About and Levels are mapped. Any other state reaches the default
-        // branch.
+        // The leaderboard closes itself on back, and the difficulty chooser waits for a choice.
         switch (menuState)
         {
             case State.Main:
@@ -421,6 +420,9 @@ public class MainMenu : MonoBehaviour
                 break;
             case State.Levels:
                 ShowLevels(false);
+                break;
+            case State.Leaders:
+            case State.SelectDifficult:
                 break;
             default:
                 throw new ArgumentOutOfRangeException();

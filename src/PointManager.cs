@@ -210,10 +210,10 @@ public class PointManager : MonoBehaviour
     {
         var difficult = SaveManager.CurrentManager.GetSettings().Difficult;
         // This value is computed from timeCount before it is zeroed or reduced below. Outside
-        // timed play the base time is scaled by 200.
+        // timed play the base time holds the 600 s that Reset added.
         AchivementManager.Instance.EndLevel(LevelTransit.Instance.GetCurrenLevelName(),
             levelsTimes[LevelTransit.Instance.GetCurrenLevelName()]
-            * ((difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) || LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName()) ? 1 : 200)
+            + ((difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) || LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName()) ? 0 : 600)
             - timeCount);
         var currentLevelName = LevelTransit.Instance.GetCurrenLevelName();
         if (LevelWithoutTime.Contains(currentLevelName) || (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName())))

@@ -83,6 +83,9 @@ public class Wind : MonoBehaviour
             reactRigidbody = collider.GetComponent<Rigidbody>();
         }
 
+        // A collider with no Rigidbody of its own gets no push.
+        if (reactRigidbody == null) return;
+
         reactRigidbody.AddForce(transform.forward * Force);
 
         var ball = reactRigidbody.GetComponent<Ball>();

@@ -151,11 +151,16 @@ namespace Tests
             Player.transform.position = Scenes.CubePlace;
             Engine.Run(4.5f);
             Assert.InRange(cube.position.y, home.y - 60, home.y - 40);
+            Player.transform.position = cube.position + Scenes.CubePlace - home;
+            Engine.Frame();
+            Player.transform.position = new Vector3(0, -30, 0);
             Engine.Run(1.6f);
             Near(home, cube.position, 0.2f);
             Assert.Equal(1f, cube.GetComponent<Renderer>().material.GetFloat("_Cutoff"), 1);
             Engine.Run(2.6f);
             Assert.Equal(0f, cube.GetComponent<Renderer>().material.GetFloat("_Cutoff"));
+            Engine.Run(1);
+            Near(home, cube.position, 0.2f);
         }
     }
 }

@@ -94,6 +94,7 @@ namespace Tests
             Assert.Equal("0", finish.FindChild("Time").GetComponent<Text>().text);
             Assert.Contains("FINISH_1-1", SteamUserStats.Achievements);
             Assert.Contains("ALL_POINTS_1-1", SteamUserStats.Achievements);
+            Assert.InRange(SteamUserStats.Stats["TIME_1-1"], 1f, 20f);
             SteamController.Instance.RequestScores("1", SteamController.ScoreRequestPattern.Top);
             Engine.Frame();
             Assert.Equal(100, SteamController.Instance.GetDownloaded().Single(r => r.Name == "Player").Value);

@@ -39,6 +39,8 @@ namespace Tests
             Engine.Run(0.2f);
             Assert.NotNull(Canvas.FindChild("DifficultChose"));
             Assert.False(Canvas.FindChild("MainMenuPanel").gameObject.activeSelf);
+            Assert.DoesNotContain("Exception", Game.Console(() => { Input.PressButton("Cancel"); Engine.Frame(); }));
+            Assert.NotNull(Canvas.FindChild("DifficultChose"));
             Program.Click(Canvas.FindChild("DifficultChose"), "OnTime");
             Engine.Frame();
             Assert.Null(Canvas.FindChild("DifficultChose"));
@@ -171,10 +173,10 @@ namespace Tests
         public void LeadersButtonShowsTheBoardAfterLoading()
         {
             Menu();
-            SteamUserStats.UploadScore("Setting3", "Alice", 900);
-            SteamUserStats.UploadScore("Setting3", "Player", 500);
-            SteamUserStats.UploadScore("Setting3", "Bob", 100);
-            Program.Click(Worlds.FindChild("3"), "Leaders");
+            SteamUserStats.UploadScore("Setting0", "Alice", 900);
+            SteamUserStats.UploadScore("Setting0", "Player", 500);
+            SteamUserStats.UploadScore("Setting0", "Bob", 100);
+            Program.Click(Worlds.FindChild("0"), "Leaders");
             Assert.False(Canvas.FindChild("LevelPanel").gameObject.activeSelf);
             Engine.Frame();
             var board = Canvas.FindChild("LeaderBoardPanel").FindChild("Panel");
@@ -186,14 +188,24 @@ namespace Tests
             Assert.Equal("500", rows[1].FindChild("ScoreLabel").GetComponent<Text>().text);
             Assert.NotNull(rows[1].GetComponent<Image>());
             Assert.Null(rows[0].GetComponent<Image>());
-            Assert.Equal("Local: World 4", board.FindChild("BoardState").GetComponent<Text>().text);
+            Assert.Equal("Local: World 1", board.FindChild("BoardState").GetComponent<Text>().text);
 
             Program.Click(board.FindChild("Buttons"), "FriendsButton");
             Engine.Run(1.1f);
             Assert.Equal(new[] { "Local_off", "Friends_on" }, new[] { "LocalButton", "FriendsButton" }.Select(b => board.FindChild("Buttons").FindChild(b).GetComponent<Image>().sprite.name));
             Assert.Equal("2: Player", board.FindChild("ScoresPanel").GetComponentInChildren<Text>().text);
+            Program.Click(board.FindChild("Buttons"), "WorldButton");
+            Program.Click(board.FindChild("Buttons"), "LocalButton");
+            Engine.Run(1.1f);
+            Assert.Equal(3, board.FindChild("ScoresPanel").GetComponentsInChildren<RectTransform>().Count(r => r.name == "ScoreElement"));
             Program.Click(board, "Close");
             Engine.Frame();
+            Assert.Null(Canvas.FindChild("LeaderBoardPanel"));
+            Assert.True(Canvas.FindChild("LevelPanel").gameObject.activeSelf);
+
+            Program.Click(Worlds.FindChild("0"), "Leaders");
+            Engine.Frame();
+            Assert.DoesNotContain("Exception", Game.Console(() => { Input.PressButton("Cancel"); Engine.Frame(); }));
             Assert.Null(Canvas.FindChild("LeaderBoardPanel"));
             Assert.True(Canvas.FindChild("LevelPanel").gameObject.activeSelf);
         }

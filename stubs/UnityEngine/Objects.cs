@@ -154,6 +154,8 @@ namespace UnityEngine
             return coroutine;
         }
 
+        public void StopAllCoroutines() { Engine.coroutines.Where(c => c.owner == this).ToList().ForEach(c => c.done = true); }
+
         public void Invoke(string methodName, float time) { StartCoroutine(InvokeAfter(methodName, time)); }
 
         private IEnumerator InvokeAfter(string methodName, float time)

@@ -65,7 +65,7 @@ namespace Assets.Scripts.Objects
 
             // Starts aimed at the middle of the arc, for example 90 for the 0..180 range.
             tower.localRotation = Quaternion.Euler(0, MinAngle + (MaxAngle - MinAngle) / 2f, 0);
-            towerAngle = tower.localRotation.eulerAngles.y;
+            towerAngle = MinAngle + (MaxAngle - MinAngle) / 2f;
             isPlayerInRange = false;
         }
 

@@ -109,6 +109,7 @@ namespace Assets.Scripts.UI
 		    currentState = state;
 			leaderBoardLabel.text = Translator.GetString(currentState.ToString()) + ": " +
 									Translator.GetString(LevelTransit.SettingsNames[int.Parse(SettingName)]);
+			StopAllCoroutines();
 			StartCoroutine(GetScore());
 	    }
 
