@@ -224,7 +224,7 @@ public class MainMenu : MonoBehaviour
         svfValue.value = settings.SfxVolume;
         musicValue.value = settings.MusicVolume;
 	    // Language is stored as the enum name. The slider holds its index, so "Russian" becomes 1.
-	    langSlider.value = (float)(int)Enum.Parse(typeof(Language), settings.Language);
+	    langSlider.value = (int)Enum.Parse(typeof(Language), settings.Language);
 
         LangSliderChangeValue();
         LoadPontsAndLockLevels();
@@ -248,13 +248,13 @@ public class MainMenu : MonoBehaviour
                 menuState = State.Main;
                 // The choice is read back from settings after the chooser has stored it, then
                 // mapped to the slider index.
-                difficultSlider.value = (float)(int)Enum.Parse(typeof(SaveManager.DifficultLevel), SaveManager.CurrentManager.GetSettings().Difficult.ToString());
+                difficultSlider.value = (int)Enum.Parse(typeof(SaveManager.DifficultLevel), SaveManager.CurrentManager.GetSettings().Difficult.ToString());
                 DifficultSliderChangeValue();
             });
 		}
 		else
 		{
-            difficultSlider.value = (float)(int)Enum.Parse(typeof(SaveManager.DifficultLevel), settings.Difficult.ToString());
+            difficultSlider.value = (int)Enum.Parse(typeof(SaveManager.DifficultLevel), settings.Difficult.ToString());
 			DifficultSliderChangeValue();
 		}
     }
@@ -575,7 +575,7 @@ public class MainMenu : MonoBehaviour
 	{
 	    // The name given here is the one Update checks to block back presses while the dialog is
 	    // open.
-	    var panel = (GameObject) Instantiate(Resources.Load<GameObject>("UI/Prefabs/ClosePanel"), Vector3.zero, Quaternion.identity);
+	    var panel = Instantiate(Resources.Load<GameObject>("UI/Prefabs/ClosePanel"), Vector3.zero, Quaternion.identity);
 		panel.name = "ClosePanle";
 	    panel.transform.SetParent(canvasObj.transform);
         var rect = panel.GetComponent<RectTransform>();

@@ -154,7 +154,7 @@ namespace Assets.Scripts.UI
 		    foreach (SteamController.LeaderBoardRecord record in records)
 		    {
                 GameObject recordObj =
-                    (GameObject)Instantiate(Resources.Load<GameObject>("UI/Prefabs/Leadeboard/ScoreElement"), Vector3.zero, Quaternion.identity);
+                    Instantiate(Resources.Load<GameObject>("UI/Prefabs/Leadeboard/ScoreElement"), Vector3.zero, Quaternion.identity);
                 RectTransform recordTransform = recordObj.GetComponent<RectTransform>();
                 recordTransform.SetParent(leaderPanel);
                 recordTransform.localScale = Vector3.one;
