@@ -43,7 +43,7 @@ public class MainMenu : MonoBehaviour
 	private RectTransform aboutMenuTransform;
 	private RectTransform levelMenuTransform;
 	private RectTransform levelPanelsTransform;
-    private Slider svfValue;
+    private Slider sfxValue;
     private Slider musicValue;
     private Slider langSlider;
     private Slider difficultSlider;
@@ -217,17 +217,17 @@ public class MainMenu : MonoBehaviour
 	    levelPanelsTransform = (RectTransform) levelMenuTransform.FindChild("LevelPanels");
 
 		var settings = SaveManager.CurrentManager.GetSettings();
-        svfValue = settingsMenuTransform.FindChild("SvfValue").gameObject.GetComponent<Slider>();
+        sfxValue = settingsMenuTransform.FindChild("SvfValue").gameObject.GetComponent<Slider>();
 	    musicValue = settingsMenuTransform.FindChild("MusicVolume").gameObject.GetComponent<Slider>();
         langSlider = settingsMenuTransform.FindChild("LanguageSlider").gameObject.GetComponent<Slider>();
 	    difficultSlider = settingsMenuTransform.FindChild("DifficultSlider").gameObject.GetComponent<Slider>();
-        svfValue.value = settings.SfxVolume;
+        sfxValue.value = settings.SfxVolume;
         musicValue.value = settings.MusicVolume;
 	    // Language is stored as the enum name. The slider holds its index, so "Russian" becomes 1.
 	    langSlider.value = (int)Enum.Parse(typeof(Language), settings.Language);
 
         LangSliderChangeValue();
-        LoadPontsAndLockLevels();
+        LoadPointsAndLockLevels();
 
 		// A null difficulty means none has been chosen yet, so the chooser is shown and the main
 		// menu is hidden until it calls back.
@@ -263,13 +263,13 @@ public class MainMenu : MonoBehaviour
     /// Each child of LevelPanels is a world panel named by its integer number. int.Parse throws on
     /// any other name.
     /// </summary>
-    private void LoadPontsAndLockLevels()
+    private void LoadPointsAndLockLevels()
     {
         var save = SaveManager.CurrentManager.GetSaveData();
         for (int i = 0; i < levelPanelsTransform.childCount; i++)
         {
             var panel = levelPanelsTransform.GetChild(i);
-            var levelNumber = int.Parse(panel.name);
+            var settingNumber = int.Parse(panel.name);
 
             panel.transform.FindChild("Leaders").GetComponent<Button>().onClick.AddListener(() =>
             {
@@ -296,7 +296,7 @@ public class MainMenu : MonoBehaviour
 
             // A world not in OpenLevels stays fully locked. Its Leaders button is left out, so it
             // still works.
-            if (save.OpenLevels.ContainsKey(levelNumber))
+            if (save.OpenLevels.ContainsKey(settingNumber))
             {
                 // Score keys are "world-level". All entries whose part before the dash matches
                 // this world are summed, so "2-1" and "2-5" both count for world 2.
@@ -304,16 +304,16 @@ public class MainMenu : MonoBehaviour
                 panel.transform.FindChild("Score").GetComponent<Text>().text = totalScore.ToString();
 
                 // The open-level value is the highest level number playable in this world.
-                var openLevelPoint = save.OpenLevels[levelNumber];
+                var openLevelPoint = save.OpenLevels[settingNumber];
                 // The Leaders button is excluded because it is not a level button.
                 var buttons = panel.GetComponentsInChildren<Button>(true).Where(b=>!string.Equals(b.name,"Leaders")).ToArray();
                 foreach (var button in buttons)
                 {
-                    int tmp;
+                    int levelNumber;
                     // Only buttons named by a number count as level buttons.
-                    if (int.TryParse(button.name, out tmp))
+                    if (int.TryParse(button.name, out levelNumber))
                     {
-                        if (tmp <= openLevelPoint)
+                        if (levelNumber <= openLevelPoint)
                         {
                             // Each lambda captures its own button.
                             var activeButton = button;
@@ -356,16 +356,16 @@ public class MainMenu : MonoBehaviour
     private void ShowLevelPanel(int currentActiveLevel, bool nextLevel)
     {
         var currActive = (RectTransform)levelPanelsTransform.GetChild(currentActiveLevel);
-        var so = (RectTransform)levelPanelsTransform.GetChild(currentLevel);
+        var newActive = (RectTransform)levelPanelsTransform.GetChild(currentLevel);
         if (nextLevel)
         {
-            so.anchoredPosition = new Vector3(((RectTransform)canvasObj.transform).sizeDelta.x, 0);
-            so.gameObject.SetActive(true);
+            newActive.anchoredPosition = new Vector3(((RectTransform)canvasObj.transform).sizeDelta.x, 0);
+            newActive.gameObject.SetActive(true);
 
             // DOKill stops tweens left from an earlier press, so quick repeated presses don't
             // fight over the same position.
-            so.DOKill();
-            so.DOAnchorPos(new Vector2(0, 0), 1, false);
+            newActive.DOKill();
+            newActive.DOAnchorPos(new Vector2(0, 0), 1, false);
 
             currActive.DOKill();
             currActive.DOAnchorPos(new Vector2(-((RectTransform) canvasObj.transform).sizeDelta.x, 0), 1, false).OnComplete(() => 
@@ -375,11 +375,11 @@ public class MainMenu : MonoBehaviour
         }
         else
         {
-            so.anchoredPosition = new Vector3(-((RectTransform)canvasObj.transform).sizeDelta.x, 0);
-            so.gameObject.SetActive(true);
+            newActive.anchoredPosition = new Vector3(-((RectTransform)canvasObj.transform).sizeDelta.x, 0);
+            newActive.gameObject.SetActive(true);
 
-            so.DOKill();
-            so.DOAnchorPos(new Vector2(0, 0), 1, false);
+            newActive.DOKill();
+            newActive.DOAnchorPos(new Vector2(0, 0), 1, false);
 
             currActive.DOKill();
             currActive.DOAnchorPos(new Vector2(((RectTransform)canvasObj.transform).sizeDelta.x, 0), 1, false).OnComplete(() =>
@@ -502,7 +502,7 @@ public class MainMenu : MonoBehaviour
         // Every field is rebuilt from the sliders. JellyBall is always written as true here.
         var setting = new SaveManager.SettingsParameters
 		{
-			SfxVolume = svfValue.value,
+			SfxVolume = sfxValue.value,
 		    MusicVolume = musicValue.value,
 		    JellyBall = true,
 		    Language = ((Language) Convert.ToInt32(langSlider.value)).ToString(),

@@ -23,7 +23,7 @@ public class Mine : MonoBehaviour
     private float reactTime;
     private float reactChangeKoef;
     private float realReload;
-    private Material mainMaterials;
+    private Material mainMaterial;
     private Material reactMaterial;
     private Collider physicCollider;
     private GameObject effect;
@@ -31,7 +31,7 @@ public class Mine : MonoBehaviour
 
     private void Start()
     {
-        mainMaterials = transform.GetChild(0).GetComponent<Renderer>().material;
+        mainMaterial = transform.GetChild(0).GetComponent<Renderer>().material;
         reactMaterial = transform.GetChild(0).GetComponent<Renderer>().materials[1];
         effect = transform.GetChild(1).gameObject;
         effect.SetActive(false);
@@ -101,14 +101,14 @@ public class Mine : MonoBehaviour
         isReloading = true;
 
         reactMaterial.DOFloat(1, "_Cutoff", 1.5f);
-        mainMaterials.DOFloat(1, "_Cutoff", 1.5f);
+        mainMaterial.DOFloat(1, "_Cutoff", 1.5f);
 
         yield return new WaitForSeconds(realReload);
 
         reactMaterial.DOFloat(0, "_Cutoff", 2.5f);
         reactMaterial.color = Color.red;
 
-        mainMaterials.DOFloat(0, "_Cutoff", 2.5f).OnComplete(() =>
+        mainMaterial.DOFloat(0, "_Cutoff", 2.5f).OnComplete(() =>
             {
                 // Only after the fade-in finishes can a trigger re-arm the mine.
                 isReloading = false;
