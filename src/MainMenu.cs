@@ -315,13 +315,11 @@ public class MainMenu : MonoBehaviour
                     {
                         if (levelNumber <= openLevelPoint)
                         {
-                            // Each lambda captures its own button.
-                            var activeButton = button;
-                            activeButton.onClick.AddListener(() => 
+                            button.onClick.AddListener(() => 
                             {
                                 Cursor.visible = false;
                                 // Loads the level named "world-level", such as "2-3".
-                                LoadLevel(panel.name + "-" + activeButton.name);
+                                LoadLevel(panel.name + "-" + button.name);
                             });
                         }
                         else

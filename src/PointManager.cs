@@ -235,7 +235,6 @@ public class PointManager : MonoBehaviour
             SaveManager.CurrentManager.SavePlayerSaveData(save);
             
             var setting = currentLevelName.Split('-');
-            var settingNumber = Convert.ToInt32(setting[0]);
             // The leaderboard total for a setting is the sum of all saved best scores whose names
             // share the prefix before '-'.
             var scores = save.Scores
@@ -253,7 +252,7 @@ public class PointManager : MonoBehaviour
         if (resetByTime)
         {
             resetCount++;
-            pointCount = 0f;
+            pointCount = StartPointCount;
             // resetCount is already incremented here, so the bonus lands on resets 3, 6, 9 and so
             // on.
             addTime += resetCount != 0 && Math.Abs(resetCount % AddTimeResetCount) < 0.001 ? AddTimeAfterResetCount : 0;
