@@ -16,7 +16,7 @@ public class FallingCube : MonoBehaviour
     public float DownSpeed = 3f;
     public float ShowUpSpeed = 2.5f;
 
-    private Vector3 defoultPosition;
+    private Vector3 defaultPosition;
     private Transform transform;
     private Material[] materials;
     private bool isPlayerIn;
@@ -26,7 +26,7 @@ public class FallingCube : MonoBehaviour
     private void Start()
     {
         transform = gameObject.transform;
-        defoultPosition = transform.position;
+        defaultPosition = transform.position;
 
         materials = GetComponentsInChildren<Renderer>()
             .Select(r => r.material)
@@ -45,11 +45,11 @@ public class FallingCube : MonoBehaviour
         {
             // Shake strength grows with time on the platform. At 60 fps t is about 0.83 * elapsed
             // / SnakeTime, and Lerp clamps it at 1.
-            transform.position = Vector3.Lerp(defoultPosition, new Vector3(transform.position.x + GetSnakePos(), defoultPosition.y, transform.position.z + GetSnakePos()), Time.smoothDeltaTime * 50 * (Time.time - startSnakeTime) / SnakeTime);
+            transform.position = Vector3.Lerp(defaultPosition, new Vector3(transform.position.x + GetSnakePos(), defaultPosition.y, transform.position.z + GetSnakePos()), Time.smoothDeltaTime * 50 * (Time.time - startSnakeTime) / SnakeTime);
         }
         else
         {
-            transform.position = Vector3.Lerp(transform.position, defoultPosition, Time.smoothDeltaTime * 50 * 0.5f);
+            transform.position = Vector3.Lerp(transform.position, defaultPosition, Time.smoothDeltaTime * 50 * 0.5f);
         }
     }
 
@@ -78,11 +78,11 @@ public class FallingCube : MonoBehaviour
         isPlayerIn = false;
 
         // The drop starts from the rest position, not from a shaken offset.
-        transform.position = defoultPosition;
+        transform.position = defaultPosition;
 
-        transform.DOMoveY(defoultPosition.y - DownRange, DownSpeed).OnComplete(() =>
+        transform.DOMoveY(defaultPosition.y - DownRange, DownSpeed).OnComplete(() =>
         {
-            transform.position = defoultPosition;
+            transform.position = defaultPosition;
 
             // This needs a cutout shader using _Cutoff and at least one renderer, because the fall
             // only ends when materials[0] finishes fading.

@@ -46,7 +46,7 @@ public class Mine : MonoBehaviour
 
         audioSource = GetComponent<AudioSource>();
         audioSource.volume = SaveManager.CurrentManager.GetSettings().SfxVolume;
-        SaveManager.CurrentManager.SubscribeForNewSettings(UpdateSettins);
+        SaveManager.CurrentManager.SubscribeForNewSettings(UpdateSettings);
     }
 
     private void FixedUpdate()
@@ -133,13 +133,13 @@ public class Mine : MonoBehaviour
         }
     }
 
-    private void UpdateSettins(SaveManager.SettingsParameters settingsParameters)
+    private void UpdateSettings(SaveManager.SettingsParameters settingsParameters)
     {
         audioSource.volume = settingsParameters.SfxVolume;
     }
 
     private void OnDestroy()
     {
-        SaveManager.CurrentManager.Unsubscribe(UpdateSettins);
+        SaveManager.CurrentManager.Unsubscribe(UpdateSettings);
     }
 }

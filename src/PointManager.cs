@@ -114,7 +114,7 @@ public class PointManager : MonoBehaviour
     private float positionMagic = 0.5f;
 
     private GameObject[] points;
-    private Vector3[] startPositios;
+    private Vector3[] startPositions;
     private float[] speed;
     private bool timerEnable = true;
     private int resetCount = 0;
@@ -132,7 +132,7 @@ public class PointManager : MonoBehaviour
         
         // A null Difficult, meaning none has been chosen, is treated the same as a mode other than
         // OnTime.
-        if (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName()))
+        if (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrentLevelName()))
             foreach (var go in timePoints)
                 go.SetActive(false);
         
@@ -143,8 +143,8 @@ public class PointManager : MonoBehaviour
         
         // Start positions are captured once. Bobbing measures distance from them, so moving a
         // pickup later shifts its band.
-        startPositios = points.Select(p => p.transform.position).ToArray();
-        speed = new float[startPositios.Length];
+        startPositions = points.Select(p => p.transform.position).ToArray();
+        speed = new float[startPositions.Length];
         for (int i = 0; i < speed.Length; i++)
             speed[i] = positionMagic;
         
@@ -166,7 +166,7 @@ public class PointManager : MonoBehaviour
             // This moves about speed * deltaTime per frame (0.5 units/s). The direction flips once
             // the pickup is 0.5 from its start.
             pos.y = Mathf.Lerp(pos.y, pos.y + speed[i], Time.smoothDeltaTime);
-            if (Vector3.Distance(startPositios[i], pos) >= Mathf.Abs(positionMagic))
+            if (Vector3.Distance(startPositions[i], pos) >= Mathf.Abs(positionMagic))
                 speed[i] = -speed[i];
             points[i].transform.position = pos;
         }
@@ -189,7 +189,7 @@ public class PointManager : MonoBehaviour
 
         if (totalPointOnLevel <= pointCount)
         {
-            AchivementManager.Instance.CollectPoint(LevelTransit.Instance.GetCurrenLevelName());
+            AchivementManager.Instance.CollectPoint(LevelTransit.Instance.GetCurrentLevelName());
         }
     }
 
@@ -211,12 +211,12 @@ public class PointManager : MonoBehaviour
         var difficult = SaveManager.CurrentManager.GetSettings().Difficult;
         // This value is computed from timeCount before it is zeroed or reduced below. Outside
         // timed play the base time holds the 600 s that Reset added.
-        AchivementManager.Instance.EndLevel(LevelTransit.Instance.GetCurrenLevelName(),
-            levelsTimes[LevelTransit.Instance.GetCurrenLevelName()]
-            + ((difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) || LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName()) ? 0 : 600)
+        AchivementManager.Instance.EndLevel(LevelTransit.Instance.GetCurrentLevelName(),
+            levelsTimes[LevelTransit.Instance.GetCurrentLevelName()]
+            + ((difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) || LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrentLevelName()) ? 0 : 600)
             - timeCount);
-        var currentLevelName = LevelTransit.Instance.GetCurrenLevelName();
-        if (LevelWithoutTime.Contains(currentLevelName) || (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName())))
+        var currentLevelName = LevelTransit.Instance.GetCurrentLevelName();
+        if (LevelWithoutTime.Contains(currentLevelName) || (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrentLevelName())))
         {
             timerEnable = false;
             // This tiny positive value floors to 0, so the saved time bonus is zero.
@@ -259,12 +259,12 @@ public class PointManager : MonoBehaviour
             if (addTime > AddTimeAfterResetMaxCount) addTime = AddTimeAfterResetMaxCount;
         }
 
-        timeCount = levelsTimes[LevelTransit.Instance.GetCurrenLevelName()] + addTime;
+        timeCount = levelsTimes[LevelTransit.Instance.GetCurrentLevelName()] + addTime;
 
         var setting = SaveManager.CurrentManager.GetSettings();
         var difficult = setting.Difficult;
         
-        if (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrenLevelName()))
+        if (!(difficult?.Equals(SaveManager.DifficultLevel.OnTime) ?? false) && !LevelAlwaysWithTime.Contains(LevelTransit.Instance.GetCurrentLevelName()))
             timeCount += 600;
 
         foreach (var go in points)

@@ -15,7 +15,7 @@ namespace Assets.Scripts.Managers
         private static SaveManager currentManager;
         private static object lockObject = new object();
 
-        private static string[] SuppotredLanguages = new[]
+        private static string[] SupportedLanguages = new[]
         {
             SystemLanguage.English.ToString(),
             SystemLanguage.Russian.ToString()
@@ -95,8 +95,8 @@ namespace Assets.Scripts.Managers
                     SfxVolume = 1,
                     Language = Application.systemLanguage != SystemLanguage.Unknown ? Application.systemLanguage.ToString() : SystemLanguage.English.ToString()
                 };
-                // Any system language outside SuppotredLanguages falls back to English.
-                if (!SuppotredLanguages.Contains(setting.Language))
+                // Any system language outside SupportedLanguages falls back to English.
+                if (!SupportedLanguages.Contains(setting.Language))
                 {
                     setting.Language = SystemLanguage.English.ToString();
                 }
@@ -122,7 +122,7 @@ namespace Assets.Scripts.Managers
                 {
                     Debug.LogError("Error while read settings!\n" + e.Message);
                     var setting = new SettingsParameters{JellyBall = true, MusicVolume = 1f, SfxVolume = 1f, Language = Application.systemLanguage != SystemLanguage.Unknown ? Application.systemLanguage.ToString() : SystemLanguage.English.ToString()};
-                    if (!SuppotredLanguages.Contains(setting.Language))
+                    if (!SupportedLanguages.Contains(setting.Language))
                     {
                         setting.Language = SystemLanguage.English.ToString();
                     }

@@ -27,7 +27,7 @@ namespace Assets.Scripts.Player
 
         public float MaxTempreche = 100;
 
-        private float raycastLenght;
+        private float raycastLength;
         private Transform transform;
         private Rigidbody rigidbody;
         private PlayerCamera camera;
@@ -58,7 +58,7 @@ namespace Assets.Scripts.Player
             camera.Init(this, cameraDistance, InitialMode);
 
             // The ground ray reaches 0.3 below the collider surface.
-            raycastLenght = GetComponent<SphereCollider>().radius + 0.3f;
+            raycastLength = GetComponent<SphereCollider>().radius + 0.3f;
 
             SaveManager.CurrentManager.SubscribeForNewSettings(SetUpJelle);
             SetUpJelle(SaveManager.CurrentManager.GetSettings());
@@ -164,7 +164,7 @@ namespace Assets.Scripts.Player
 
             RaycastHit hit;
             // The ray lets the ball jump in steps where no collision contact was reported.
-            var groundAfterExit = Physics.Raycast(transform.position, Vector3.down, out hit, raycastLenght, -1 - (1 << 8) - (1 << 2));
+            var groundAfterExit = Physics.Raycast(transform.position, Vector3.down, out hit, raycastLength, -1 - (1 << 8) - (1 << 2));
 
             if (CustomInput.GetJumpButtonDown())
             {
@@ -233,7 +233,7 @@ namespace Assets.Scripts.Player
         {
             // Only contacts below the centre, lower than half the ray length, count as ground;
             // wall hits do not.
-            if (collisionInfo.contacts[0].point.y < transform.position.y - (raycastLenght / 2f))
+            if (collisionInfo.contacts[0].point.y < transform.position.y - (raycastLength / 2f))
             {
                 FallAfter = null;
                 isGrounded = true;

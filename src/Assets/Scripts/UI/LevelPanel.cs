@@ -26,7 +26,7 @@ namespace Assets.Scripts.UI
             textComponent = gameObject.transform.GetChild(0).GetComponent<Text>();
             imageComponent = gameObject.transform.GetComponent<Image>();
 
-            currentLevelName = LevelTransit.Instance.GetCurrenLevelName();
+            currentLevelName = LevelTransit.Instance.GetCurrentLevelName();
             
             // Text comes from a translation keyed on the object's own name, followed by the level
             // name.

@@ -34,7 +34,7 @@ namespace Assets.Scripts.Utilities
             SceneManager.LoadScene(levelIndex);
         }
 
-        public string GetCurrenLevelName()
+        public string GetCurrentLevelName()
         {
             return SceneManager.GetActiveScene().name;
         }
